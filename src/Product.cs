@@ -1,0 +1,7 @@
+namespace VALSANO.SceneFusion 
+{
+    internal class Product  
+    {
+        public const string NAME = "Scene Fusion";
+    }
+}
