@@ -229,7 +229,7 @@ namespace VALSANO.SceneFusion
             {
                 if(op.From >= 0)
                 {
-                    if(op.To < index && op.From >= index)
+                    if(op.To <= index && op.From >= index)
                         index++;
                     else if(op.From < index && op.To >= index)
                         index--;

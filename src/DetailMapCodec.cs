@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using VALSANO.Reactor;
+using KS.Reactor;
 
 namespace VALSANO.SceneFusion
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using VALSANO.Reactor;
+using KS.Reactor;
 
 namespace VALSANO.SceneFusion
 {

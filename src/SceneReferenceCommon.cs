@@ -249,7 +249,7 @@ class AuthCodes
 			case AuthCodes.FAILURE: return "Authentication failed.";
 			case AuthCodes.DUPLICATE_USER: return "Connection refused because this user is already connected to the session.";
 			case AuthCodes.SHUTTING_DOWN: return "Connection refused because the editing session is shutting down.";
-			case AuthCodes.WRONG_VERSION: return "Connection refused because the user's Unity version does match the session host's Unity version.";
+			case AuthCodes.WRONG_VERSION: return "Connection refused because the user's Unity version does not match the session host's Unity version.";
 			case AuthCodes.MISSING_HOST: return "Connection refused because the host has not finished connecting to the sesssion.";
 			default: return "Authentication failed.";
 		}

@@ -34,7 +34,7 @@ namespace VALSANO.SceneFusion
 				int sentBytes = task.SendSegment(maxBytes);
 				maxBytes -= sentBytes;
 				if (task.Finished) m_queue.Dequeue();
-				else if (sentBytes < 0) break;
+				else if (sentBytes <= 0) break;
 			}
 		}
 		
