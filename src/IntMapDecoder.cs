@@ -18,6 +18,7 @@ namespace VALSANO.SceneFusion
 			catch (System.Exception e)
 			{
 				ksLog.Error(this, "Decoding Error", e);	
+				throw;
 			} 
 			return map;
 		}

@@ -30,7 +30,7 @@ public class DetailMapTests
     {
         byte[] data = new DetailMapEncoder().Encode(new[] { RandomMap(8, 8, 15, 1) });
         Assert.Null(new DetailMapDecoder().Decode(new byte[0], 8));
-        Assert.NotNull(new DetailMapDecoder().Decode(data[..^4], 8)); // a short map is logged inside and kept
+        Assert.Null(new DetailMapDecoder().Decode(data[..^4], 8));
     }
 
     [Fact]
