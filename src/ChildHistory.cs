@@ -140,23 +140,23 @@ namespace VALSANO.SceneFusion
         // the history
         private void AdjustIndexes(ref int from, ref int to, bool winTies = false, int index = 0)
         {
-            // Update the adjusting time from the first operation
-            Operation adjusterTime = new Operation(from, to);
+            // Update the adjuster from the first operation
+            Operation adjuster = new Operation(from, to);
             for(int i = index; i < m_operations.Count; i++)
             {
                 // Flip winTies flag when adjusting operation
                 Operation operation = m_operations[i];
-                AdjustOperation(ref operation, adjusterTime, !winTies);
-                AdjustOperation(ref adjusterTime, m_operations[i], winTies);
+                AdjustOperation(ref operation, adjuster, !winTies);
+                AdjustOperation(ref adjuster, m_operations[i], winTies);
                 m_operations[i] = operation;
-                if(adjusterTime.From < 0 && adjusterTime.To < 0)
+                if(adjuster.From < 0 && adjuster.To < 0)
                 {
                     break;
                 }
             }
 
-            from = adjusterTime.From;
-            to = adjusterTime.To;
+            from = adjuster.From;
+            to = adjuster.To;
         }
 
         private void AdjustOperation(ref Operation operation, Operation adjuster, bool winTies)
