@@ -70,7 +70,7 @@ namespace VALSANO.SceneFusion
 				uint mode = SplatMapUtils.UNCHANGED;  // 0 = unchanged, 1 = ones, 2 = run, 3 = block
 				int startIndex = 0;
 				int total = 0;
-				bool hasChanges = true;
+				bool noChanges = true;
 				
 				for (int i = 0; i < map2.GetLength(0); i++)
 				{
@@ -83,13 +83,13 @@ namespace VALSANO.SceneFusion
 							case SplatMapUtils.UNCHANGED:
 								if (same) continue;
 								
-								hasChanges = false;
+								noChanges = false;
 								total = i * map2.GetLength(1) + j;
 								if (total > 0) EncodeUnchanged(total - startIndex, output);
 								break;
 								
 							case SplatMapUtils.ONES:
-								if (!(same) && map2[i, j, singleTexture] == 1) continue;
+								if (!same && map2[i, j, singleTexture] == 1) continue;
 								
 							    total = i * map2.GetLength(1) + j;
 								EncodeOnes(total - startIndex, singleTexture, numTextureBits, output);
@@ -97,7 +97,7 @@ namespace VALSANO.SceneFusion
 								break;
 								
 							case SplatMapUtils.RUN:
-								if (!(same) && Compare(map2, i, j, values)) continue;
+								if (!same && Compare(map2, i, j, values)) continue;
 								
 								total = i * map2.GetLength(1) + j;
 								EncodeRun(startIndex, total, numTextureBits, map2, output);
@@ -148,7 +148,7 @@ namespace VALSANO.SceneFusion
 					}
 				}
 				
-				if (hasChanges) return new byte[0];
+				if (noChanges) return new byte[0];
 				
 				// need to catch any encoded at the end of the values array
 				total = map2.GetLength(0) * map2.GetLength(1);
@@ -159,7 +159,7 @@ namespace VALSANO.SceneFusion
 						break;
 					case SplatMapUtils.ONES:
 						EncodeOnes(total - startIndex, singleTexture, numTextureBits, output);
-;						break;
+						break;
 					case SplatMapUtils.RUN:
 						EncodeRun(startIndex, total, numTextureBits, map2, output);
 						break;
