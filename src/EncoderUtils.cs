@@ -142,36 +142,36 @@ class EncoderUtils
 	/// </summary>
 	public static List<T> RunLengthDecode<T>(ksBitIStream input, int numToDecode, Deserializer<T> deserializer)
 	{
-		List<T> encoded = new List<T>(numToDecode);
+		List<T> decoded = new List<T>(numToDecode);
 
-		while (encoded.Count < numToDecode)
+		while (decoded.Count < numToDecode)
 		{
 			if (input.ReadBits(1) == 1)
 			{
 				// A zero-length block adds nothing, and the loop keeps reading more blocks.
-				uint delta = ClampRunLength(input.ReadEncodedUInt(), numToDecode - encoded.Count);
+				uint delta = ClampRunLength(input.ReadEncodedUInt(), numToDecode - decoded.Count);
 				T data = deserializer(input);
 				for (int i = 0; i < delta; i++)
 				{
-					encoded.Add(data);
+					decoded.Add(data);
 				}
 			}
 			else
 			{
-				uint delta = ClampRunLength(input.ReadEncodedUInt(), numToDecode - encoded.Count);
+				uint delta = ClampRunLength(input.ReadEncodedUInt(), numToDecode - decoded.Count);
 				for (int i = 0; i < delta; i++)
 				{
-					encoded.Add(deserializer(input));
+					decoded.Add(deserializer(input));
 				}
 			}
 		}
 
-		if (encoded.Count != numToDecode)
+		if (decoded.Count != numToDecode)
 		{
-			ksLog.Error(typeof(VALSANO.SceneFusion.EncoderUtils), "Expected " + numToDecode + " but decoded " + encoded.Count);
+			ksLog.Error(typeof(EncoderUtils), "Expected " + numToDecode + " but decoded " + decoded.Count);
 		}
 
-		return encoded;
+		return decoded;
 	}
 
 	private static uint ClampRunLength(uint delta, int remaining)
@@ -179,7 +179,7 @@ class EncoderUtils
 		if (remaining < 0) remaining = 0;
 		if (delta > (uint)remaining)
 		{
-			ksLog.Error(typeof(VALSANO.SceneFusion.EncoderUtils), "Run of " + delta + " exceeds the " + remaining + " values left to decode");
+			ksLog.Error(typeof(EncoderUtils), "Run of " + delta + " exceeds the " + remaining + " values left to decode");
 			return (uint)remaining;
 		}
 		return delta;
