@@ -61,8 +61,8 @@ namespace VALSANO.SceneFusion
         {
             List<byte> buffer = new List<byte>();
             ksBitOStream output = new ksBitOStream(buffer);
-            output.WriteBits(addedTrees.Count > 0 ? (uint)1 : (uint)0, 1);
-            output.WriteBits(removedTrees.Count > 0 ? (uint)1 : (uint)0, 1);
+            output.WriteBits(addedTrees.Count > 0 ? 1u : 0u, 1);
+            output.WriteBits(removedTrees.Count > 0 ? 1u : 0u, 1);
             if (addedTrees.Count > 0)
             {
                 output.WriteEncodedValue(creatorId);
@@ -110,7 +110,7 @@ namespace VALSANO.SceneFusion
             // the first Num is sent and the decoder rebuilds the rest.
             if (!assignIds)
             {
-                uint tempNum = 0;
+                uint firstNum = 0;
                 //iterate over all tree types, making sure they are in sorted order
                 for (int i = 0; i < numTreeTypes; i++)
                 {
@@ -121,7 +121,7 @@ namespace VALSANO.SceneFusion
                         if (nextNum == 0)
                         {
                             nextNum = list[0].Num;
-                            tempNum = nextNum;
+                            firstNum = nextNum;
                         }
                         //ensure trees are in the correct order
                         foreach (TerrainTree tree in list)
@@ -143,7 +143,7 @@ namespace VALSANO.SceneFusion
                 }
                 // Puts back the starting Num so the header holds the first value, not one past the
                 // end.
-                nextNum = tempNum;
+                nextNum = firstNum;
             }
             //if the trees are already in sorted order, we just send the first num
             //instead of specifying num for every tree
