@@ -89,7 +89,7 @@ namespace VALSANO.SceneFusion
 
         /// <summary>
         /// Trees are grouped by Type and written in type order 0..numTreeTypes-1. Trees whose Type
-        /// is outside that range are silently not written, though they are still renumbered here.
+        /// is outside that range are silently not written, and are not renumbered either.
         /// </summary>
         private void EncodeTrees(ksBitOStream output, List<TerrainTree> trees, int numTreeTypes,
                                  uint creatorId, ref uint nextNum, bool assignIds = true)
