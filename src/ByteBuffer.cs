@@ -39,7 +39,7 @@ namespace VALSANO.SceneFusion
             {
                 if(Size != 0)
                 {
-                    return (float)m_offset/(float)Size;   
+                    return (float)m_offset/Size;   
                 }
                 return 0;
             }
